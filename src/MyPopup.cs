@@ -1,0 +1,18 @@
+using CommunityToolkit.Maui.Views;
+using Microsoft.Maui.Controls;
+
+/// <summary>
+/// Popup with one fixed greeting label.
+/// </summary>
+public class MyPopup : Popup
+{
+    public MyPopup()
+    {
+        var layout = new VerticalStackLayout
+        {
+            Children = { new Label { Text = "Hello, World!" } }
+        };
+
+        Content = layout;
+    }
+}
