@@ -14,7 +14,7 @@ public class AssetPrimaryListViewModel
         // Use a dedicated client for dev if not provided
         http ??= new HttpClient();
 
-        var uri = "https://inventory-api.example/api/asset/primaryonly";
+        var uri = GarraBex.AppData.AssetServiceEndpoint;
 
         try
         {

@@ -14,7 +14,7 @@ public class ManufacturerListViewModel
         // Use a dedicated client for dev if not provided
         http ??= new HttpClient();
 
-        var uri = "https://inventory-api.example/api/manufacturer";
+        var uri = GarraBex.AppData.ManufacturerServiceEndpoint;
 
         try
         {

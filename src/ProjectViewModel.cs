@@ -39,17 +39,17 @@ public class ProjectViewModel : INotifyPropertyChanged
     {
         // GetFromJsonAsync throws on a non-success status. Inside LoadDataOnline that ends the
         // run, and projects are left unlinked.
-        var accounts = await _http.GetFromJsonAsync<List<Account>>("https://inventory-api.example/api/account");
+        var accounts = await _http.GetFromJsonAsync<List<Account>>(GarraBex.AppData.AccountServiceEndpoint);
         AllAccounts = accounts;
     }
     public async Task GetContactsMain()
     {
-        var contacts = await _http.GetFromJsonAsync<List<AllContacts>>("https://inventory-api.example/api/contact");
+        var contacts = await _http.GetFromJsonAsync<List<AllContacts>>(GarraBex.AppData.ContactServiceEndpoint);
         AllContacts = contacts;
     }
     public async Task<Project> GetProject(int id)
     {
-        var project = await _http.GetFromJsonAsync<Project>($"https://inventory-api.example/api/project/{id}");
+        var project = await _http.GetFromJsonAsync<Project>($"{GarraBex.AppData.ProjectServiceEndpoint}/{id}");
 
         Project = project;
         return project;
@@ -161,7 +161,7 @@ public class ProjectViewModel : INotifyPropertyChanged
     {
         try
         {
-            var response = await _http.GetAsync("https://inventory-api.example/api/project");
+            var response = await _http.GetAsync(GarraBex.AppData.ProjectServiceEndpoint);
             if (response.IsSuccessStatusCode)
             {
                 var json = await response.Content.ReadAsStringAsync();

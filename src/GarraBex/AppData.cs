@@ -2,19 +2,19 @@ namespace GarraBex
 {
     public class AppData
     {
-        public const string ApiUrl = "https://records-service.example/";
         /// <summary>
-        /// Every endpoint repeats the ApiUrl host in full, so a host change means editing each
-        /// constant.
+        /// The records service; the GARRABEX_API_URL setting points the app at another host, and
+        /// every endpoint is built on it.
         /// </summary>
-        public const string ProjectServiceEndpoint = "https://records-service.example/api/project";
-        public const string AccountServiceEndpoint = "https://records-service.example/api/account";
-        public const string ContactServiceEndpoint = "https://records-service.example/api/contact";
-        public const string LineServiceEndpoint = "https://records-service.example/api/appraisal";
-        public const string ManufacturerServiceEndpoint = "https://records-service.example/api/manufacturer";
-        public const string AssetServiceEndpoint = "https://records-service.example/api/asset/primaryonly";
-        public const string StatusServiceEndpoint = "https://records-service.example/api/project/updatestatus";
-        public const string ImageUpdateEndpoint = "https://records-service.example/api/appraisal/updateimages";
+        public static string ApiUrl => Environment.GetEnvironmentVariable("GARRABEX_API_URL") ?? "https://records-service.example/";
+        public static string ProjectServiceEndpoint => ApiUrl + "api/project";
+        public static string AccountServiceEndpoint => ApiUrl + "api/account";
+        public static string ContactServiceEndpoint => ApiUrl + "api/contact";
+        public static string LineServiceEndpoint => ApiUrl + "api/appraisal";
+        public static string ManufacturerServiceEndpoint => ApiUrl + "api/manufacturer";
+        public static string AssetServiceEndpoint => ApiUrl + "api/asset/primaryonly";
+        public static string StatusServiceEndpoint => ApiUrl + "api/project/updatestatus";
+        public static string ImageUpdateEndpoint => ApiUrl + "api/appraisal/updateimages";
 
         public static AppData? _instance;
         public DataEntryLockState DataEntryLocks { get; } = new DataEntryLockState();

@@ -13,9 +13,9 @@ public partial class AddProject : ContentPage
     public Project ProjectToCreate { get; set; } = new Project();
     private AccountViewModel _accountViewModel;
     private ContactViewModel _contactViewModel;
-    private const string AccountServiceEndpoint = "https://inventory-api.example/api/account";
-    private const string ContactServiceEndpoint = "https://inventory-api.example/api/contact";
-    private const string ProjectServiceEndpoint = "https://inventory-api.example/api/project";
+    private static string AccountServiceEndpoint => AppData.AccountServiceEndpoint;
+    private static string ContactServiceEndpoint => AppData.ContactServiceEndpoint;
+    private static string ProjectServiceEndpoint => AppData.ProjectServiceEndpoint;
 
     public DateTime Today { get; set; }
 

@@ -1,5 +1,4 @@
 using CommunityToolkit.Maui.Views;
-using GarraBex.Classes;
 
 namespace GarraBex.Views;
 

@@ -1,7 +1,6 @@
 using System;
 using System.Net.Http;
 using System.Net.Http.Json;
-using CommunityToolkit.Maui;
 using Microsoft.Maui.Controls;          // use this namespace in MAUI 
 using GarraBex.Models;
 using System.ComponentModel.Design.Serialization;
@@ -25,7 +24,7 @@ namespace GarraBex.Views
         {
             InitializeComponent();
             var httpClient = App.Services.GetService<HttpClient>() ?? new HttpClient();
-            _projectViewModel = new ProjectViewModel(httpClient, "https://inventory-api.example/api/project");
+            _projectViewModel = new ProjectViewModel(httpClient, AppData.ProjectServiceEndpoint);
             BindingContext = _projectViewModel;
 
             // Wire up RadComboBox property change event

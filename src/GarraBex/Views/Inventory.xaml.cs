@@ -11,9 +11,6 @@ using System.Threading.Tasks;
 using Microsoft.Maui.ApplicationModel;
 using GarraBex.Models;
 using System.Linq;
-using GarraBex.Services;
-using CommunityToolkit.Maui.Camera;
-using CommunityToolkit.Maui.Media;
 using Telerik.Maui;
 using System.ComponentModel;
 using System.Collections.ObjectModel;
@@ -87,7 +84,7 @@ public partial class Inventory : ContentPage, INotifyPropertyChanged
 
 private void InitializeViewModel(HttpClient httpClient)
 {
-    _projectViewModel = new ProjectViewModel(httpClient, "https://api.inventory.example/api/project");
+    _projectViewModel = new ProjectViewModel(httpClient, AppData.ProjectServiceEndpoint);
     BindingContext = this;
     LoadData();
 }

@@ -1,8 +1,12 @@
 using CommunityToolkit.Maui.Extensions;
 using CommunityToolkit.Maui.Views;
+using CommunityToolkit.Mvvm.ComponentModel;
+using CommunityToolkit.Mvvm.Input;
 using GarraBex.Models;
+using MetadataExtractor;
 using MetadataExtractor.Formats.Exif;
 using GarraBex.Views;
+using System.Collections.ObjectModel;
 using System.ComponentModel;
 using System.Net.Http;
 using System.Net.Http.Headers;
@@ -11,16 +15,300 @@ using System.Runtime.CompilerServices;
 using System.Text.Json;
 using System.Text.Json.Serialization;
 using System.Linq;
+using Microsoft.Maui;
+using Microsoft.Maui.ApplicationModel;
+using Microsoft.Maui.ApplicationModel.DataTransfer;
+using Microsoft.Maui.Controls.Shapes;
 using Microsoft.Maui.Graphics;
+using Microsoft.Maui.Media;
+using Microsoft.Maui.Storage;
 using Microsoft.Maui.Controls;
+using SkiaSharp;
 using Telerik.Maui.Controls;
+using Telerik.Maui.Controls.DataGrid;
 using Controls = Telerik.Maui.Controls;
 using Microsoft.Maui.Dispatching;
+using AppraisalLine = GarraBex.Models.AppraisalLine;
+using AppraisalAttachment = GarraBex.Models.AppraisalAttachment;
+using InventoryProject = GarraBex.Models.Project;
 
 namespace GarraBex.Views
 {
-    public partial class ProjectDetailPage : ContentPage
+    [QueryProperty(nameof(ProjectIdQuery), "projectId")]
+    [QueryProperty(nameof(ModeQuery), "mode")]
+    public partial class ProjectDetailPage : ContentPage, INotifyPropertyChanged
     {
+        private sealed partial class hb
+        {
+            /// <summary>
+            /// Sets no state, so every field of a new instance keeps its default value until
+            /// something else assigns it.
+            /// </summary>
+            public hb()
+            {
+            }
+        }
+
+        private sealed partial class hd
+        {
+        }
+
+        private sealed partial class hf
+        {
+        }
+
+        private readonly HttpClient httpClient = new HttpClient();
+        private readonly ProjectViewModel _projectViewModel;
+        private readonly AssetPrimaryListViewModel _assetViewModel = new AssetPrimaryListViewModel();
+        private readonly ObservableCollection<string> _rooms = new ObservableCollection<string>();
+        private string _projectIdQuery;
+        private InventoryProject _project;
+        private AppraisalLine _currentAppraisalLine;
+        private bool _isBusyAdding;
+        private bool _isEditingProject;
+        // True while the Data Entry fields hold a tapped line, so Save updates it instead of adding one.
+        private bool _isEditMode;
+        private bool _suppressNextComboDropDown;
+        private bool _firstDataEntryLoad;
+        private bool _allowLockContent;
+
+        public ProjectDetailPage()
+        {
+            InitializeComponent();
+            _projectViewModel = new ProjectViewModel(httpClient, AppData.ProjectServiceEndpoint);
+            BindingContext = this;
+            RoomComboBox.ItemsSource = _rooms;
+            DescriptionComboBox.ItemsSource = _assetViewModel.Assets;
+            ManufacturerComboBox.ItemsSource = _projectViewModel.ManufacturerVM.Manufacturers;
+            _ = _assetViewModel.LoadAssetsAsync(httpClient);
+            _ = _projectViewModel.ManufacturerVM.LoadManufacturersAsync(httpClient);
+        }
+
+        /// <summary>Set by navigation; the project of that id is loaded.</summary>
+        public string ProjectIdQuery
+        {
+            get => _projectIdQuery;
+            set
+            {
+                _projectIdQuery = value;
+                _ = LoadData();
+            }
+        }
+
+        /// <summary>"resale" or "inventory", from the project's type.</summary>
+        public string ModeQuery { get; set; }
+
+        public InventoryProject Project
+        {
+            get => _project;
+            set
+            {
+                _project = value;
+                OnPropertyChanged();
+            }
+        }
+
+        public AppraisalLine CurrentAppraisalLine
+        {
+            get => _currentAppraisalLine;
+            set
+            {
+                _currentAppraisalLine = value;
+                OnPropertyChanged();
+            }
+        }
+
+        public bool IsBusyAdding
+        {
+            get => _isBusyAdding;
+            set
+            {
+                _isBusyAdding = value;
+                OnPropertyChanged();
+            }
+        }
+
+        private async Task LoadData()
+        {
+            if (!int.TryParse(ProjectIdQuery, out var projectId))
+                return;
+            AppData.Instance._ProjectID = projectId;
+            await _projectViewModel.LoadProjectById(projectId);
+            var project = _projectViewModel.Project;
+            if (project?.Contact != null)
+                project.Contact.Name = project.Contact.FullName;
+            Project = project;
+            RefreshLinesBindings();
+        }
+
+        /// <summary>The list's own spelling of a status, matched ignoring case; "Open" for any other.</summary>
+        private static string NormalizeStatus(string status) =>
+            _validStatuses.FirstOrDefault(s => string.Equals(s, status?.Trim(), StringComparison.OrdinalIgnoreCase)) ?? "Open";
+
+        private RadComboBox[] DataEntryFields => new[] { RoomComboBox, DescriptionComboBox, ManufacturerComboBox, ModelEntry };
+
+        private void CloseActiveDropDowns()
+        {
+            foreach (var field in DataEntryFields)
+                field.IsDropDownOpen = false;
+        }
+
+        private void UnfocusAllInputs()
+        {
+            foreach (var field in DataEntryFields)
+                field.Unfocus();
+        }
+
+        /// <summary>Shows the value in a field, selecting the list item of that name when there is one.</summary>
+        private static void SetFieldValue(RadComboBox field, string value)
+        {
+            field.SelectedItem = string.IsNullOrEmpty(value) ? null : field.ItemsSource?.Cast<object>().FirstOrDefault(item =>
+                (item is AssetPrimary asset ? asset.Name : item is Manufacturer manufacturer ? manufacturer.Name : item?.ToString()) == value);
+            field.Text = value ?? string.Empty;
+        }
+
+        private void CaptureLockedFieldValues()
+        {
+            var locks = AppData.Instance.DataEntryLocks;
+            if (locks.RoomLocked) locks.Room = RoomComboBox.Text;
+            if (locks.DescriptionLocked) locks.Description = DescriptionComboBox.Text;
+            if (locks.ManufacturerLocked) locks.Manufacturer = ManufacturerComboBox.Text;
+            if (locks.ModelLocked) locks.Model = ModelEntry.Text;
+        }
+
+        /// <summary>Locked fields get their kept values back; with clearUnlocked the others are emptied for the next line.</summary>
+        private void ApplyLockedFieldValues(bool clearUnlocked)
+        {
+            var locks = AppData.Instance.DataEntryLocks;
+            if (locks.RoomLocked || clearUnlocked) SetFieldValue(RoomComboBox, locks.RoomLocked ? locks.Room : string.Empty);
+            if (locks.DescriptionLocked || clearUnlocked) SetFieldValue(DescriptionComboBox, locks.DescriptionLocked ? locks.Description : string.Empty);
+            if (locks.ManufacturerLocked || clearUnlocked) SetFieldValue(ManufacturerComboBox, locks.ManufacturerLocked ? locks.Manufacturer : string.Empty);
+            if (locks.ModelLocked || clearUnlocked) SetFieldValue(ModelEntry, locks.ModelLocked ? locks.Model : string.Empty);
+        }
+
+        /// <summary>A locked combo left without text shows its kept value again.</summary>
+        private void ReapplyLockedComboText()
+        {
+            var locks = AppData.Instance.DataEntryLocks;
+            if (locks.DescriptionLocked && string.IsNullOrEmpty(DescriptionComboBox.Text)) DescriptionComboBox.Text = locks.Description;
+            if (locks.ManufacturerLocked && string.IsNullOrEmpty(ManufacturerComboBox.Text)) ManufacturerComboBox.Text = locks.Manufacturer;
+        }
+
+        private void PopulateDataEntryFieldsFromCurrentLine()
+        {
+            if (!_isEditMode || CurrentAppraisalLine == null)
+                return;
+            SetFieldValue(RoomComboBox, CurrentAppraisalLine.Location);
+            SetFieldValue(DescriptionComboBox, CurrentAppraisalLine.Description);
+            SetFieldValue(ManufacturerComboBox, CurrentAppraisalLine.Manufacturer);
+            SetFieldValue(ModelEntry, CurrentAppraisalLine.Model);
+        }
+
+        private void UpdateUnifiedScrollDataGridHeight()
+        {
+            // The grid scrolls with the list below it, so it is as tall as its rows and header.
+            dataGrid.HeightRequest = 40 * ((Project?.AppraisalLines?.Count ?? 0) + 1);
+        }
+
+        /// <summary>Adds each room of the project's lines that the rooms list does not hold yet.</summary>
+        private void InitializeRoomsIfNeeded()
+        {
+            foreach (var room in Project?.AppraisalLines?.Select(l => l.Location) ?? Enumerable.Empty<string>())
+            {
+                if (!string.IsNullOrWhiteSpace(room) && !_rooms.Contains(room))
+                    _rooms.Add(room);
+            }
+        }
+
+        private void ClearLocationFieldsForFirstDataEntry()
+        {
+            if (_firstDataEntryLoad && !AppData.Instance.DataEntryLocks.RoomLocked)
+                SetFieldValue(RoomComboBox, string.Empty);
+        }
+
+        private void ClearDescriptionSelectionIfNotLocked()
+        {
+            if (!AppData.Instance.DataEntryLocks.DescriptionLocked)
+                SetFieldValue(DescriptionComboBox, string.Empty);
+        }
+
+        /// <summary>Sends the Data Entry fields as a new line (POST) or as the tapped line (PUT).</summary>
+        private async void SaveLine_Clicked(object sender, EventArgs e)
+        {
+            try
+            {
+                var editing = _isEditMode && CurrentAppraisalLine?.AppraisalLineId > 0;
+                var line = new AppraisalLine
+                {
+                    AppraisalLineId = editing ? CurrentAppraisalLine.AppraisalLineId : 0,
+                    ProjectId = Project.ProjectId,
+                    Location = RoomComboBox.Text?.Trim(),
+                    Description = DescriptionComboBox.Text?.Trim(),
+                    Manufacturer = ManufacturerComboBox.Text?.Trim(),
+                    Model = ModelEntry.Text?.Trim(),
+                    AppraisalAttachments = editing ? CurrentAppraisalLine.AppraisalAttachments : new List<AppraisalAttachment>()
+                };
+                var response = editing
+                    ? await httpClient.PutAsJsonAsync(AppData.LineServiceEndpoint, line)
+                    : await httpClient.PostAsJsonAsync(AppData.LineServiceEndpoint, line);
+                if (!response.IsSuccessStatusCode)
+                {
+                    await DisplayAlert("Error", $"Save failed: {response.StatusCode}\n{await response.Content.ReadAsStringAsync()}", "OK");
+                    return;
+                }
+                var saved = await response.Content.ReadFromJsonAsync<AppraisalLine>();
+                _isEditMode = false;
+                if (editing)
+                    OnExistingLineUpdated(saved);
+                else
+                    OnLineSaved(saved);
+            }
+            catch (Exception ex)
+            {
+                await DisplayAlert("Error", ex.Message, "OK");
+            }
+        }
+
+        private async void DuplicateRoom_Clicked(object sender, EventArgs e)
+        {
+            var popup = new DuplicateLines();
+            popup.LinesDuplicated += OnLinesDuplicated;
+            await this.ShowPopupAsync(popup);
+        }
+
+        /// <summary>An empty next room throws, so the popup shows the error and stays open.</summary>
+        private void OnLinesDuplicated(object sender, EventArgs e)
+        {
+            var nextRoom = AppData.Instance._NextRoom?.Trim();
+            if (string.IsNullOrEmpty(nextRoom))
+                throw new InvalidOperationException("Enter the room to copy the lines into.");
+            _ = DuplicateRoomAsync(RoomComboBox.Text?.Trim(), nextRoom);
+        }
+
+        /// <summary>Copies every line of the room into the next room, one POST each, then reloads.</summary>
+        private async Task DuplicateRoomAsync(string room, string nextRoom)
+        {
+            try
+            {
+                foreach (var line in Project.AppraisalLines.Where(l => l.Location == room).ToList())
+                {
+                    var copy = new AppraisalLine { ProjectId = line.ProjectId, Location = nextRoom, Description = line.Description, Manufacturer = line.Manufacturer, Model = line.Model };
+                    (await httpClient.PostAsJsonAsync(AppData.LineServiceEndpoint, copy)).EnsureSuccessStatusCode();
+                }
+                await LoadData();
+            }
+            catch (Exception ex)
+            {
+                await DisplayAlert("Error", ex.Message, "OK");
+            }
+        }
+
+        /// <summary>Opens the photos of the current line; after an upload the page reloads to list them.</summary>
+        private async void Images_Clicked(object sender, EventArgs e)
+        {
+            await this.ShowPopupAsync(new CameraPopup(ResizeAndCompressImageAsync, LoadData));
+        }
+
         private async Task<Stream> ResizeAndCompressImageAsync(Stream inputStream, int maxWidth, int maxHeight, int quality)
         {
             // Copy incoming stream so we can read metadata and decode repeatedly
@@ -236,7 +524,7 @@ namespace GarraBex.Views
                 Project.Status = NormalizeStatus(Project.Status);
                 IsBusyAdding = true;
 
-                var url = "https://inventory-api.example/api/project";
+                var url = AppData.ProjectServiceEndpoint;
                 var response = await httpClient.PutAsJsonAsync(url, Project);
 
                 if (response.IsSuccessStatusCode)
@@ -265,7 +553,7 @@ namespace GarraBex.Views
 
         private async void EditProjectInfoClicked(object sender, EventArgs e)
         {
-            var popup = new ProjectEditPopup(Project, httpClient, "https://inventory-api.example/api/project");
+            var popup = new ProjectEditPopup(Project, httpClient, AppData.ProjectServiceEndpoint);
             // Reload only when the popup reports an actual update.
             popup.PopupClosed += async (bool updated) =>
             {
@@ -376,6 +664,8 @@ namespace GarraBex.Views
             var refreshed = _projectViewModel.Project?.AppraisalLines?.FirstOrDefault(x => x.AppraisalLineId == CurrentAppraisalLine.AppraisalLineId);
             if (refreshed != null)
                 CurrentAppraisalLine = refreshed;
+            // The saved line is now the current one, so its photos go to it.
+            AppData.Instance._appraisalID = CurrentAppraisalLine.AppraisalLineId;
 
             ApplyLockedFieldValues(true);
             ReapplyLockedComboText();

@@ -1,0 +1,8 @@
+namespace GarraBex.Models;
+
+public enum ProjectType
+{
+    Appraisal,
+    Resale,
+    AppraiseNow
+}
