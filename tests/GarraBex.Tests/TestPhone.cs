@@ -1,0 +1,46 @@
+using GarraBex.MSALClient;
+using Xunit;
+
+// The app's statics (Application.Current, the MSAL client) are one per process: one test at a time.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+/// <summary>A phone of its own for one test, with new preferences; nobody stays signed in after it.</summary>
+public sealed class TestPhone : IDisposable
+{
+    private readonly string preferences = Path.Combine(Path.GetTempPath(), $"garrabex-test-{Guid.NewGuid():N}.json");
+    private readonly List<Phone.Phone> started = new();
+
+    public TestPhone() => Restart();
+
+    public Phone.Phone Phone => started[^1];
+    public string Shown => Phone.Shown;
+
+    /// <summary>Starts the app again on the same phone.</summary>
+    public string Restart()
+    {
+        started.Add(new Phone.Phone(TextWriter.Null, preferences));
+        return Shown;
+    }
+
+    public string Do(string command) => Phone.Input(command);
+
+    /// <summary>Acts on the element shown with the given text, e.g. Tap("Sign In").</summary>
+    public string Tap(string shown) => Do($"tap {Number(shown)}");
+    public string Type(string shown, string text) => Do($"type {Number(shown)} {text}");
+    public string Pick(string shown, int index) => Do($"pick {Number(shown)} {index}");
+
+    public int Number(string shown)
+    {
+        var number = Phone.Find(shown);
+        Assert.True(number > 0, $"'{shown}' is not on the screen:\n{Shown}");
+        return number;
+    }
+
+    public void Dispose()
+    {
+        PublicClientSingleton.Instance.SignOutAsync().GetAwaiter().GetResult();
+        foreach (var phone in started)
+            phone.Dispose();
+        File.Delete(preferences);
+    }
+}
