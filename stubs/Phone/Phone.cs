@@ -3,6 +3,8 @@
 // the screen after each typed input (see README: the commands).
 using System.Reflection;
 using Microsoft.AspNetCore.Builder;
+using Microsoft.Identity.Client;
+using Microsoft.Identity.Client.Extensibility;
 using Microsoft.Maui.Controls.Internals;
 using Microsoft.Maui.Handlers;
 using RecordsService;
@@ -18,6 +20,7 @@ public sealed class Phone : IDisposable
     private AlertArguments? alert;
     private TaskCompletionSource<string?>? question;
     private IReadOnlyList<ShellContent> menu = Array.Empty<ShellContent>();
+    private (int Handlers, int Modals) before;
 
     /// <summary>Starts the app on this phone; its preferences are kept in the given file.</summary>
     public Phone(TextWriter output, string preferencesFile, Action<MauiAppBuilder>? addServices = null)
@@ -26,6 +29,7 @@ public sealed class Phone : IDisposable
         _ = HttpRequests.InFlight;
         ui ??= new UiThread(e => Print("App error: " + e.Message));
         DispatcherProvider.SetCurrent(ui);
+        DependencyService.RegisterSingleton<IFontNamedSizeService>(new FontSizes());
         records = RecordsServiceApp.Build(new[] { "--urls", "http://127.0.0.1:0" });
         records.StartAsync().GetAwaiter().GetResult();
         Environment.SetEnvironmentVariable("GARRABEX_API_URL", records.Urls.First() + "/");
@@ -38,6 +42,8 @@ public sealed class Phone : IDisposable
                 builder.Services.AddSingleton<IPreferences>(new FilePreferences(preferencesFile));
                 builder.Services.AddSingleton<ILauncher>(Launcher);
                 builder.Services.AddSingleton<IMediaPicker>(new AskingMediaPicker(Ask));
+                builder.Services.AddSingleton<IMsalHttpClientFactory>(new SignIn.EntraStandIn());
+                builder.Services.AddSingleton<ICustomWebUi>(new SignIn.SignInPage(Ask));
                 builder.Services.AddKeyedSingleton<Func<Page, AlertArguments, Task<bool>>>("Microsoft.Maui.Controls.DisplayAlert",
                     (_, _) => (_, arguments) => { alert = arguments; return arguments.Result.Task; });
                 addServices?.Invoke(builder);
@@ -60,7 +66,7 @@ public sealed class Phone : IDisposable
             ((IWindow)window).Activated();
             return 0;
         });
-        Settle(0, 0);
+        Settle();
         Show();
     }
 
@@ -77,14 +83,13 @@ public sealed class Phone : IDisposable
         {
             question = null;
             asked.TrySetResult(line);
-            var (h, m) = ui!.Invoke(() => (ui.AsyncHandlers, Modals));
-            Settle(h, m);
+            Settle();
             return Show();
         }
         var parts = line.Trim().Split(' ', 3, StringSplitOptions.RemoveEmptyEntries);
         if (parts.Length == 0)
             return Show();
-        var (handlers, modals) = ui!.Invoke(() => (ui.AsyncHandlers, Modals));
+        before = ui!.Invoke(() => (ui.AsyncHandlers, Modals));
         string? said;
         try
         {
@@ -99,7 +104,7 @@ public sealed class Phone : IDisposable
             Print(said);
             return said;
         }
-        Settle(handlers, modals);
+        Settle();
         return Show();
     }
 
@@ -149,7 +154,7 @@ public sealed class Phone : IDisposable
     /// <summary>Waits until the app has done what the input started: no queued UI work, no HTTP
     /// request under way, no handler of this input still running (unless it waits on an alert,
     /// a question or a popup), and the screen the same for a while.</summary>
-    private void Settle(int handlersBefore, int modalsBefore)
+    private void Settle()
     {
         var deadline = DateTime.UtcNow.AddSeconds(20);
         string last = "";
@@ -158,8 +163,9 @@ public sealed class Phone : IDisposable
         {
             Thread.Sleep(40);
             var (text, handlers, modals) = ui!.Invoke(() => (screen.Render(), ui.AsyncHandlers, Modals));
-            var waiting = question != null || alert != null || modals != modalsBefore;
-            var calm = ui.IsIdle && HttpRequests.InFlight == 0 && (handlers <= handlersBefore || waiting);
+            var waiting = question != null || alert != null || modals != before.Modals;
+            var calm = ui.IsIdle && HttpRequests.InFlight == 0 && ThreadPool.PendingWorkItemCount == 0
+                && (handlers <= before.Handlers || waiting);
             quiet = calm && text == last ? quiet + 1 : 0;
             last = text;
             if (question != null)
@@ -208,6 +214,13 @@ public sealed class Phone : IDisposable
     {
         handler.SetMauiContext(context);
         return handler;
+    }
+
+    /// <summary>The sizes that named font sizes ("Medium", "Large") stand for on this phone.</summary>
+    private sealed class FontSizes : IFontNamedSizeService
+    {
+        public double GetNamedSize(NamedSize size, Type targetElementType, bool useOldSizes) =>
+            size switch { NamedSize.Micro => 10, NamedSize.Small => 12, NamedSize.Medium => 17, NamedSize.Large => 22, _ => 14 };
     }
 
     private sealed class HeadlessWindowHandler : WindowHandler

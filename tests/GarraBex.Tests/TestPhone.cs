@@ -13,12 +13,13 @@ public sealed class TestPhone : IDisposable
     public TestPhone() => Restart();
 
     public Phone.Phone Phone => started[^1];
+    public StringWriter Printed { get; } = new() { NewLine = "\n" };
     public string Shown => Phone.Shown;
 
     /// <summary>Starts the app again on the same phone.</summary>
     public string Restart()
     {
-        started.Add(new Phone.Phone(TextWriter.Null, preferences));
+        started.Add(new Phone.Phone(Printed, preferences));
         return Shown;
     }
 

@@ -45,6 +45,8 @@ namespace GarraBex.Views
         async void OnSignInClicked(object sender, EventArgs e)
         {
             await PublicClientSingleton.Instance.MSALClientHelper.SignInUserInteractivelyAsync(PublicClientSingleton.Instance.GetScopes());
+            // Signed in now: the menu, disabled while nobody was, opens again.
+            Shell.Current.FlyoutBehavior = FlyoutBehavior.Flyout;
             // Navigation runs only after the interactive sign-in call has completed.
             await Shell.Current.GoToAsync("//Home");
         }
