@@ -30,6 +30,7 @@ public sealed class Phone : IDisposable
         ui ??= new UiThread(e => Print("App error: " + e.Message));
         DispatcherProvider.SetCurrent(ui);
         DependencyService.RegisterSingleton<IFontNamedSizeService>(new FontSizes());
+        before = (ui.AsyncHandlers, 0);
         records = RecordsServiceApp.Build(new[] { "--urls", "http://127.0.0.1:0" });
         records.StartAsync().GetAwaiter().GetResult();
         Environment.SetEnvironmentVariable("GARRABEX_API_URL", records.Urls.First() + "/");
@@ -180,7 +181,7 @@ public sealed class Phone : IDisposable
         var text = ui!.Invoke(screen.Render);
         var open = alert;
         if (open != null)
-            text += $"\n*** Alert: {open.Title}\n    {open.Message}\n    ok: {open.Accept}" + (open.Cancel != null ? $"   cancel: {open.Cancel}" : "");
+            text += $"\n*** Alert: {open.Title}\n    {open.Message}\n    " + (open.Accept != null ? $"ok: ({open.Accept})  cancel: ({open.Cancel})" : $"ok: ({open.Cancel})");
         Shown = text;
         Print(text);
         return text;
