@@ -109,6 +109,9 @@ public sealed class Phone : IDisposable
         return Show();
     }
 
+    /// <summary>Runs code on the UI thread, as the platform would (for tests that open a part themselves).</summary>
+    public T OnUiThread<T>(Func<T> function) => ui!.Invoke(function);
+
     /// <summary>The number of the first element shown whose text holds the given text.</summary>
     public int Find(string text) => screen.Find(text);
 

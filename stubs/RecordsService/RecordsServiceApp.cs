@@ -50,9 +50,9 @@ public static class RecordsServiceApp
             }
         });
         app.MapPost("/api/project", (JsonObject project) => { lock (gate) return Results.Ok(projects.Add(Bare(project))); });
-        app.MapPut("/api/project", (JsonObject project) => { lock (gate) return projects.Replace(Bare(project)) ? Results.Ok(project) : Results.NotFound(); });
+        app.MapPut("/api/project", (JsonObject project) => { lock (gate) return projects.Replace(Bare(project)) ? Results.Ok(project) : Results.NotFound($"No project {project["projectId"]}."); });
         app.MapPost("/api/appraisal", (JsonObject line) => { lock (gate) return Results.Ok(lines.Add(line)); });
-        app.MapPut("/api/appraisal", (JsonObject line) => { lock (gate) return lines.Replace(line) ? Results.Ok(line) : Results.NotFound(); });
+        app.MapPut("/api/appraisal", (JsonObject line) => { lock (gate) return lines.Replace(line) ? Results.Ok(line) : Results.NotFound($"No appraisal line {line["appraisalLineId"]}."); });
         // The photos sent for a line are added to the ones it has.
         app.MapPost("/api/appraisal/updateimages", (JsonObject sent) =>
         {
