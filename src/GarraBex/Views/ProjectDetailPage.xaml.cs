@@ -358,8 +358,9 @@ namespace GarraBex.Views
             // The metadata reader moved the position, so rewind again before decoding.
             ms.Position = 0;
 
-            // Decode full bitmap (no downsampling before we know rotation is handled)
-            using var decoded = SkiaSharp.SKBitmap.Decode(ms);
+            // Decode full bitmap (no downsampling before we know rotation is handled). It is decoded
+            // from a copy, because decoding closes the stream it reads when the bytes are no image.
+            using var decoded = SkiaSharp.SKBitmap.Decode(new MemoryStream(ms.ToArray()));
             // When the bytes cannot be decoded, the original unmodified copy is returned rewound
             // so the upload can still proceed.
             if (decoded == null)
