@@ -45,16 +45,23 @@ public class PhotoTests
         return bytes.ToArray();
     }
 
-    [Fact]
-    public void Images_TakenAndPickedForALine_AreResizedAndUploadedForIt()
+    /// <summary>Opens Images for line 1 of project 102 and takes the photo with the camera.</summary>
+    private static TestPhone TakePictureForFirstLine(byte[] photo)
     {
-        using var phone = new TestPhone();
+        var phone = new TestPhone();
         phone.Do("go ProjectDetailPage?projectId=102&mode=inventory");
         phone.Pick("tabs", 1);
         phone.Pick("list", 0);
         phone.Tap("Images");
         phone.Tap("Take Picture");
-        phone.Do(Saved(Jpeg(400, 200, orientation: 6)));
+        phone.Do(Saved(photo));
+        return phone;
+    }
+
+    [Fact]
+    public void Images_TakenAndPickedForALine_AreResizedAndUploadedForIt()
+    {
+        using var phone = TakePictureForFirstLine(Jpeg(400, 200, orientation: 6));
         phone.Tap("Select Images");
         var picked = phone.Do(Saved(Jpeg(3000, 2000)) + ";" + Saved(Jpeg(50, 50)));
         Assert.Contains("3 image(s)", picked);
@@ -73,13 +80,7 @@ public class PhotoTests
     [Fact]
     public void Images_ClosedOrTappedAway_UploadNothing()
     {
-        using var phone = new TestPhone();
-        phone.Do("go ProjectDetailPage?projectId=102&mode=inventory");
-        phone.Pick("tabs", 1);
-        phone.Pick("list", 0);
-        phone.Tap("Images");
-        phone.Tap("Take Picture");
-        phone.Do(Saved(Jpeg(40, 40)));
+        using var phone = TakePictureForFirstLine(Jpeg(40, 40));
         Assert.Contains("*Data Entry*", phone.Tap("Close"));
         phone.Tap("Images");
         Assert.Contains("*Data Entry*", phone.Tap("tap area BoxView"));
