@@ -34,6 +34,7 @@ public sealed class Phone : IDisposable
         records = RecordsServiceApp.Build(new[] { "--urls", "http://127.0.0.1:0" });
         records.StartAsync().GetAwaiter().GetResult();
         Environment.SetEnvironmentVariable("GARRABEX_API_URL", records.Urls.First() + "/");
+        Print("Records service stand-in on " + records.Urls.First());
         Launcher = new PrintingLauncher(Print);
 
         ui.Invoke(() =>
