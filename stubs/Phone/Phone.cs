@@ -1,7 +1,6 @@
 // The phone stand-in: starts the records service stand-in on a free loopback port, points the
 // app at it, builds GarraBex through MauiProgram.CreateMauiApp on one UI thread, and then prints
 // the screen after each typed input (see README: the commands).
-using System.Reflection;
 using Microsoft.AspNetCore.Builder;
 using Microsoft.Identity.Client;
 using Microsoft.Identity.Client.Extensibility;

@@ -1,10 +1,8 @@
 // Part of the phone stand-in: prints the page on top of the app, numbering what can be acted
 // on, and acts on a number as a finger would. Lists have no renderer here, so their items are
 // made from the list's template for each print.
-using System.Collections;
 using System.Reflection;
 using System.Text;
-using Microsoft.Maui.Controls.Internals;
 using Telerik.Maui.Controls;
 
 namespace Phone;
