@@ -1,6 +1,7 @@
 // The phone stand-in: starts the records service stand-in on a free loopback port, points the
-// app at it, builds GarraBex through MauiProgram.CreateMauiApp on one UI thread, and then prints
-// the screen after each typed input (see README: the commands).
+// app at it, builds GarraBex through MauiProgram.CreateMauiApp on one UI thread, keeps the app's
+// MSAL token cache beside its preferences, and then prints the screen after each typed input
+// (see README: the commands).
 using Microsoft.AspNetCore.Builder;
 using Microsoft.Identity.Client;
 using Microsoft.Identity.Client.Extensibility;
@@ -49,6 +50,7 @@ public sealed class Phone : IDisposable
                     (_, _) => (_, arguments) => { alert = arguments; return arguments.Result.Task; });
                 addServices?.Invoke(builder);
             });
+            KeepTokenCache(Path.ChangeExtension(preferencesFile, ".tokens"));
             var app = (Application)mauiApp.Services.GetRequiredService<IApplication>();
             app.PageAppearing += (_, page) => page.IsPlatformEnabled = true;
             var context = new MauiContext(mauiApp.Services);
@@ -206,6 +208,22 @@ public sealed class Phone : IDisposable
         question = answer;
         Print(prompt);
         return answer.Task;
+    }
+
+    /// <summary>Keeps the app's MSAL token cache in a file, as a phone keeps it across restarts.</summary>
+    private static void KeepTokenCache(string file)
+    {
+        var helper = GarraBex.MSALClient.PublicClientSingleton.Instance.MSALClientHelper;
+        helper.InitializePublicClientAppAsync().GetAwaiter().GetResult();
+        var cache = helper.PublicClientApplication!.UserTokenCache;
+        cache.SetBeforeAccess(args => args.TokenCache.DeserializeMsalV3(File.Exists(file) ? File.ReadAllBytes(file) : null, shouldClearExistingCache: true));
+        cache.SetAfterAccess(args =>
+        {
+            if (!args.HasStateChanged)
+                return;
+            Directory.CreateDirectory(Path.GetDirectoryName(Path.GetFullPath(file))!);
+            File.WriteAllBytes(file, args.TokenCache.SerializeMsalV3());
+        });
     }
 
     private static void CreateShownContent()

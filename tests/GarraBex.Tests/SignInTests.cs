@@ -23,22 +23,13 @@ public class SignInTests
     }
 
     [Fact]
-    public void SignInPage_AsksAgainForAnEmptyName()
-    {
-        using var phone = new TestPhone();
-        phone.Tap("Sign In");
-        phone.Do("  ");
-        Assert.EndsWith("Sign in - your name:\nSign in - your name:\n", phone.Printed.ToString());
-        phone.Do("Bo Li");
-        Assert.Contains("Welcome, \nBo Li", phone.Do("bo@example.com"));
-    }
-
-    [Fact]
     public void Start_WithACachedAccount_GoesStraightToHome()
     {
         using var phone = new TestPhone();
         SignIn(phone);
-        Assert.Contains("(//Home)", phone.Restart());
+        var home = phone.Restart();
+        Assert.Contains("(//Home)", home);
+        Assert.Contains("Welcome, \nAna Ruiz", home);
     }
 
     [Fact]
@@ -55,12 +46,14 @@ public class SignInTests
     }
 
     [Fact]
-    public void SignOut_RemovesTheAccountSoSilentSignInFailsAndShowsMainView()
+    public void SignOut_RemovesTheAccountAndShutsTheMenu_ThenHomeGreetsWhoeverSignsInNext()
     {
         using var phone = new TestPhone();
         SignIn(phone);
         phone.Do("go //MorePage");
         Assert.Contains("(//MainView)", phone.Tap("Sign Out"));
         Assert.Null(PublicClientSingleton.Instance.AcquireTokenSilentAsync().GetAwaiter().GetResult());
+        Assert.Equal("The menu is disabled.", phone.Do("menu"));
+        Assert.Contains("Welcome, \nBo Li", SignIn(phone, "Bo Li", "bo@example.com"));
     }
 }

@@ -4,10 +4,10 @@ using Xunit;
 // The app's statics (Application.Current, the MSAL client) are one per process: one test at a time.
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
 
-/// <summary>A phone of its own for one test, with new preferences; nobody stays signed in after it.</summary>
+/// <summary>A phone of its own for one test, with new preferences and token cache; nobody stays signed in after it.</summary>
 public sealed class TestPhone : IDisposable
 {
-    private readonly string preferences = Path.Combine(Path.GetTempPath(), $"garrabex-test-{Guid.NewGuid():N}.json");
+    private readonly string folder = Directory.CreateTempSubdirectory("garrabex-test-").FullName;
     private readonly List<Phone.Phone> started = new();
 
     public TestPhone() => Restart();
@@ -19,7 +19,7 @@ public sealed class TestPhone : IDisposable
     /// <summary>Starts the app again on the same phone.</summary>
     public string Restart()
     {
-        started.Add(new Phone.Phone(Printed, preferences));
+        started.Add(new Phone.Phone(Printed, Path.Combine(folder, "preferences.json")));
         return Shown;
     }
 
@@ -42,6 +42,6 @@ public sealed class TestPhone : IDisposable
         PublicClientSingleton.Instance.SignOutAsync().GetAwaiter().GetResult();
         foreach (var phone in started)
             phone.Dispose();
-        File.Delete(preferences);
+        Directory.Delete(folder, true);
     }
 }

@@ -17,9 +17,14 @@ public partial class Home : ContentPage
         InitializeComponent();
         // The page binds to itself so the label can read Username.
         this.BindingContext = this;
-        // Fire-and-forget: the constructor cannot await, so the greeting fills in after the page
-        // appears. Failures are handled inside SetViewDataAsync, since a discarded task's
-        // exception would go unobserved.
+    }
+
+    protected override void OnAppearing()
+    {
+        base.OnAppearing();
+        // Fire-and-forget, each time the page appears, so that it greets whoever is signed in now
+        // (Shell keeps the page across sign-ins). Failures are handled inside SetViewDataAsync,
+        // since a discarded task's exception would go unobserved.
         _ = SetViewDataAsync();
     }
 

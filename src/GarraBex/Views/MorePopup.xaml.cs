@@ -77,6 +77,8 @@ public partial class MorePopup : ContentView
             // staying above the root after sign-out.
             await Shell.Current.Navigation.PopToRootAsync();
 
+            // Signed out: the menu is off again, as it is on a start with nobody signed in.
+            Shell.Current.FlyoutBehavior = FlyoutBehavior.Disabled;
             await Shell.Current.GoToAsync("//MainView");
 
         }
