@@ -1,5 +1,5 @@
-// Part of the phone stand-in: prints the page on top of the app, numbering what can be acted
-// on, and acts on a number as a finger would. Lists have no renderer here, so their items are
+// Part of the phone stand-in: prints the page on top of the app, numbering what a finger can
+// act on, and acts on a number as a finger would. Lists have no renderer here, so their items are
 // made from the list's template for each print.
 using System.Reflection;
 using System.Text;
@@ -13,6 +13,7 @@ public sealed class Screen
     private readonly List<(Element Element, string Text)> targets = new();
     private readonly Dictionary<Element, List<(object Item, View View)>> listItems = new();
     private StringBuilder text = new();
+    private bool outOfReach;
 
     public static Page? TopPage => Shell.Current?.Navigation.ModalStack.LastOrDefault() ?? Shell.Current?.CurrentPage;
 
@@ -99,7 +100,7 @@ public sealed class Screen
 
     private void Line(string line, Element? target = null)
     {
-        if (target != null)
+        if (target != null && !outOfReach)
         {
             targets.Add((target, line));
             line = $"[{targets.Count}] {line}";
@@ -111,6 +112,21 @@ public sealed class Screen
     {
         if (element is VisualElement { IsVisible: false })
             return;
+        // A finger reaches no input-transparent element, nor what one holds unless it stops the cascade.
+        var reach = outOfReach;
+        outOfReach = reach || element is VisualElement { InputTransparent: true };
+        try
+        {
+            WalkShown(element, reach);
+        }
+        finally
+        {
+            outOfReach = reach;
+        }
+    }
+
+    private void WalkShown(Element element, bool heldOutOfReach)
+    {
         switch (element)
         {
             case Label label:
@@ -176,6 +192,8 @@ public sealed class Screen
                 Line($"(tap area {view.StyleId ?? view.GetType().Name})", view);
                 break;
         }
+        if (element is Layout { CascadeInputTransparent: false } or Microsoft.Maui.Controls.Compatibility.Layout { CascadeInputTransparent: false })
+            outOfReach = heldOutOfReach;
         foreach (var child in ((IVisualTreeElement)element).GetVisualChildren().OfType<Element>())
             Walk(child);
     }

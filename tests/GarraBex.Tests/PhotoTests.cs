@@ -45,6 +45,16 @@ public class PhotoTests
         return bytes.ToArray();
     }
 
+    private static List<AppraisalLine> StoredLines(int projectId) =>
+        new HttpClient().GetFromJsonAsync<Project>($"{AppData.ProjectServiceEndpoint}/{projectId}").GetAwaiter().GetResult()!.AppraisalLines;
+
+    private static void TakePicture(TestPhone phone, byte[] photo)
+    {
+        phone.Tap("Images");
+        phone.Tap("Take Picture");
+        phone.Do(Saved(photo));
+    }
+
     /// <summary>Opens Images for line 1 of project 102 and takes the photo with the camera.</summary>
     private static TestPhone TakePictureForFirstLine(byte[] photo)
     {
@@ -52,9 +62,7 @@ public class PhotoTests
         phone.Do("go ProjectDetailPage?projectId=102&mode=inventory");
         phone.Pick("tabs", 1);
         phone.Pick("list", 0);
-        phone.Tap("Images");
-        phone.Tap("Take Picture");
-        phone.Do(Saved(photo));
+        TakePicture(phone, photo);
         return phone;
     }
 
@@ -69,7 +77,7 @@ public class PhotoTests
 
         phone.Tap("Save Images");
         Assert.Contains("Room 1\nForklift\nPhotos: 2", phone.Pick("tabs", 1));
-        var line = new HttpClient().GetFromJsonAsync<Project>($"{AppData.ProjectServiceEndpoint}/102").GetAwaiter().GetResult()!.AppraisalLines[0];
+        var line = StoredLines(102)[0];
         using var upright = SKBitmap.Decode(line.AppraisalAttachments[0].Data);
         Assert.Equal((200, 400), (upright.Width, upright.Height));
         Assert.True(IsRed(upright.GetPixel(190, 10)) && !IsRed(upright.GetPixel(10, 10)));
@@ -85,6 +93,31 @@ public class PhotoTests
         phone.Tap("Images");
         Assert.Contains("*Data Entry*", phone.Tap("tap area BoxView"));
         Assert.Contains("Forklift\nPhotos: 0", phone.Pick("tabs", 1));
+    }
+
+    [Fact]
+    public void SaveLine_AfterSavingPhotos_KeepsTheLinesFieldsAndItsPhotos()
+    {
+        using var phone = TakePictureForFirstLine(Jpeg(40, 40));
+        phone.Tap("Save Images");
+        phone.Tap("Save Line");
+        var line = StoredLines(102)[0];
+        Assert.Equal(("Room 1", "Forklift", 1), (line.Location, line.Description, line.AppraisalAttachments.Count));
+    }
+
+    [Fact]
+    public void Images_InAProjectWithNoLineChosen_AreRefusedRatherThanSentToTheLastTappedLine()
+    {
+        using var phone = new TestPhone();
+        phone.Do("go ProjectDetailPage?projectId=102&mode=inventory");
+        phone.Pick("tabs", 1);
+        phone.Pick("list", 0);
+        phone.Do("back");
+        phone.Do("go ProjectDetailPage?projectId=101&mode=resale");
+        phone.Pick("tabs", 2);
+        TakePicture(phone, Jpeg(40, 40));
+        Assert.Contains("Upload failed", phone.Tap("Save Images"));
+        Assert.All(StoredLines(102), l => Assert.Empty(l.AppraisalAttachments));
     }
 
     [Fact]

@@ -138,7 +138,14 @@ namespace GarraBex.Views
             if (project?.Contact != null)
                 project.Contact.Name = project.Contact.FullName;
             Project = project;
+            // The line being edited is re-found in the reloaded project: photos go to it (to none,
+            // 0, when no line of this project is chosen) and the Data Entry fields show it again.
+            var current = project?.AppraisalLines?.FirstOrDefault(l => l.AppraisalLineId == CurrentAppraisalLine?.AppraisalLineId);
+            if (current != null)
+                CurrentAppraisalLine = current;
+            AppData.Instance._appraisalID = current?.AppraisalLineId ?? 0;
             RefreshLinesBindings();
+            PopulateDataEntryFieldsFromCurrentLine();
         }
 
         /// <summary>The list's own spelling of a status, matched ignoring case; "Open" for any other.</summary>
