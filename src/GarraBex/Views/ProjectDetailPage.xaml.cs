@@ -672,8 +672,6 @@ namespace GarraBex.Views
             var refreshed = _projectViewModel.Project?.AppraisalLines?.FirstOrDefault(x => x.AppraisalLineId == CurrentAppraisalLine.AppraisalLineId);
             if (refreshed != null)
                 CurrentAppraisalLine = refreshed;
-            // The saved line is now the current one, so its photos go to it.
-            AppData.Instance._appraisalID = CurrentAppraisalLine.AppraisalLineId;
 
             ApplyLockedFieldValues(true);
             ReapplyLockedComboText();
