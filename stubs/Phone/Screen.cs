@@ -13,7 +13,6 @@ public sealed class Screen
     private readonly List<(Element Element, string Text)> targets = new();
     private readonly Dictionary<Element, List<(object Item, View View)>> listItems = new();
     private StringBuilder text = new();
-    private bool outOfReach;
 
     public static Page? TopPage => Shell.Current?.Navigation.ModalStack.LastOrDefault() ?? Shell.Current?.CurrentPage;
 
@@ -100,7 +99,7 @@ public sealed class Screen
 
     private void Line(string line, Element? target = null)
     {
-        if (target != null && !outOfReach)
+        if (target != null && Reachable(target))
         {
             targets.Add((target, line));
             line = $"[{targets.Count}] {line}";
@@ -108,25 +107,20 @@ public sealed class Screen
         text.AppendLine(line);
     }
 
+    /// <summary>A finger reaches no input-transparent element, nor one inside a transparent layout
+    /// whose transparency cascades to what it holds.</summary>
+    private static bool Reachable(Element element) =>
+        element is not VisualElement { InputTransparent: true } && (element.Parent == null || !HoldsOutOfReach(element.Parent));
+
+    private static bool HoldsOutOfReach(Element element) =>
+        element is VisualElement { InputTransparent: true }
+            && element is not (Layout { CascadeInputTransparent: false } or Microsoft.Maui.Controls.Compatibility.Layout { CascadeInputTransparent: false })
+        || element.Parent != null && HoldsOutOfReach(element.Parent);
+
     private void Walk(Element element)
     {
         if (element is VisualElement { IsVisible: false })
             return;
-        // A finger reaches no input-transparent element, nor what one holds unless it stops the cascade.
-        var reach = outOfReach;
-        outOfReach = reach || element is VisualElement { InputTransparent: true };
-        try
-        {
-            WalkShown(element, reach);
-        }
-        finally
-        {
-            outOfReach = reach;
-        }
-    }
-
-    private void WalkShown(Element element, bool heldOutOfReach)
-    {
         switch (element)
         {
             case Label label:
@@ -192,8 +186,6 @@ public sealed class Screen
                 Line($"(tap area {view.StyleId ?? view.GetType().Name})", view);
                 break;
         }
-        if (element is Layout { CascadeInputTransparent: false } or Microsoft.Maui.Controls.Compatibility.Layout { CascadeInputTransparent: false })
-            outOfReach = heldOutOfReach;
         foreach (var child in ((IVisualTreeElement)element).GetVisualChildren().OfType<Element>())
             Walk(child);
     }

@@ -1,4 +1,3 @@
-using System.Net.Http.Json;
 using GarraBex;
 using GarraBex.Models;
 using Telerik.Maui.Controls;
@@ -6,8 +5,7 @@ using Xunit;
 
 public class AppraisalLineTests
 {
-    private static List<AppraisalLine> StoredLines() =>
-        new HttpClient().GetFromJsonAsync<Project>($"{AppData.ProjectServiceEndpoint}/102").GetAwaiter().GetResult()!.AppraisalLines;
+    private static List<AppraisalLine> StoredLines() => TestPhone.Stored(102).AppraisalLines;
 
     private static TestPhone OpenDataEntry()
     {

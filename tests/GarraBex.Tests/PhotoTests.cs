@@ -1,8 +1,5 @@
-using System.Net.Http.Json;
 using System.Reflection;
 using System.Runtime.CompilerServices;
-using GarraBex;
-using GarraBex.Models;
 using GarraBex.Views;
 using SkiaSharp;
 using Xunit;
@@ -45,9 +42,6 @@ public class PhotoTests
         return bytes.ToArray();
     }
 
-    private static List<AppraisalLine> StoredLines(int projectId) =>
-        new HttpClient().GetFromJsonAsync<Project>($"{AppData.ProjectServiceEndpoint}/{projectId}").GetAwaiter().GetResult()!.AppraisalLines;
-
     private static void TakePicture(TestPhone phone, byte[] photo)
     {
         phone.Tap("Images");
@@ -55,13 +49,20 @@ public class PhotoTests
         phone.Do(Saved(photo));
     }
 
-    /// <summary>Opens Images for line 1 of project 102 and takes the photo with the camera.</summary>
-    private static TestPhone TakePictureForFirstLine(byte[] photo)
+    /// <summary>A new phone with line 1 of project 102 tapped, so Data Entry shows it.</summary>
+    private static TestPhone TapFirstLine()
     {
         var phone = new TestPhone();
         phone.Do("go ProjectDetailPage?projectId=102&mode=inventory");
         phone.Pick("tabs", 1);
         phone.Pick("list", 0);
+        return phone;
+    }
+
+    /// <summary>Opens Images for line 1 of project 102 and takes the photo with the camera.</summary>
+    private static TestPhone TakePictureForFirstLine(byte[] photo)
+    {
+        var phone = TapFirstLine();
         TakePicture(phone, photo);
         return phone;
     }
@@ -77,7 +78,7 @@ public class PhotoTests
 
         phone.Tap("Save Images");
         Assert.Contains("Room 1\nForklift\nPhotos: 2", phone.Pick("tabs", 1));
-        var line = StoredLines(102)[0];
+        var line = TestPhone.Stored(102).AppraisalLines[0];
         using var upright = SKBitmap.Decode(line.AppraisalAttachments[0].Data);
         Assert.Equal((200, 400), (upright.Width, upright.Height));
         Assert.True(IsRed(upright.GetPixel(190, 10)) && !IsRed(upright.GetPixel(10, 10)));
@@ -101,23 +102,20 @@ public class PhotoTests
         using var phone = TakePictureForFirstLine(Jpeg(40, 40));
         phone.Tap("Save Images");
         phone.Tap("Save Line");
-        var line = StoredLines(102)[0];
+        var line = TestPhone.Stored(102).AppraisalLines[0];
         Assert.Equal(("Room 1", "Forklift", 1), (line.Location, line.Description, line.AppraisalAttachments.Count));
     }
 
     [Fact]
     public void Images_InAProjectWithNoLineChosen_AreRefusedRatherThanSentToTheLastTappedLine()
     {
-        using var phone = new TestPhone();
-        phone.Do("go ProjectDetailPage?projectId=102&mode=inventory");
-        phone.Pick("tabs", 1);
-        phone.Pick("list", 0);
+        using var phone = TapFirstLine();
         phone.Do("back");
         phone.Do("go ProjectDetailPage?projectId=101&mode=resale");
         phone.Pick("tabs", 2);
         TakePicture(phone, Jpeg(40, 40));
         Assert.Contains("Upload failed", phone.Tap("Save Images"));
-        Assert.All(StoredLines(102), l => Assert.Empty(l.AppraisalAttachments));
+        Assert.All(TestPhone.Stored(102).AppraisalLines, l => Assert.Empty(l.AppraisalAttachments));
     }
 
     [Fact]

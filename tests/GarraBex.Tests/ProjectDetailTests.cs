@@ -1,4 +1,3 @@
-using System.Net.Http.Json;
 using CommunityToolkit.Maui.Extensions;
 using GarraBex;
 using GarraBex.Models;
@@ -7,9 +6,6 @@ using Xunit;
 
 public class ProjectDetailTests
 {
-    private static Project Stored(int id) =>
-        new HttpClient().GetFromJsonAsync<Project>($"{AppData.ProjectServiceEndpoint}/{id}").GetAwaiter().GetResult()!;
-
     private static TestPhone OpenProject(int id)
     {
         var phone = new TestPhone();
@@ -38,12 +34,12 @@ public class ProjectDetailTests
         var shown = phone.Do("ok");
         Assert.Contains("Name: Plant 2027", shown);
         Assert.DoesNotContain("(Save)", shown);
-        Assert.Equal(("Plant 2027", "Ready for report"), (Stored(102).Name, Stored(102).Status));
+        Assert.Equal(("Plant 2027", "Ready for report"), (TestPhone.Stored(102).Name, TestPhone.Stored(102).Status));
 
         phone.Tap("Edit");
         phone.Type("entry \"\": Ready for report", "no such status");
         phone.Tap("Save");
-        Assert.Equal("Open", Stored(102).Status);
+        Assert.Equal("Open", TestPhone.Stored(102).Status);
     }
 
     [Fact]
@@ -55,7 +51,7 @@ public class ProjectDetailTests
         phone.Type("Ines Duarte", " ");
         Assert.Contains("Account and Contact are required.", phone.Tap("Save"));
         phone.Do("ok");
-        Assert.Equal("Fabrikam Quick Look", Stored(103).Name);
+        Assert.Equal("Fabrikam Quick Look", TestPhone.Stored(103).Name);
 
         var reloaded = phone.Tap("Cancel");
         Assert.Contains("Name: Fabrikam Quick Look", reloaded);
@@ -73,13 +69,13 @@ public class ProjectDetailTests
         phone.Type("AppraiseNow Project", "bogus");
         var page = phone.Tap("Save");
         Assert.Contains("Name: Quick Look B\nType: Resale\nAccount: Fabrikam Retail\nContact: Ines Duarte\nStatus: Open\nDate: 2027-02-03", page);
-        var stored = Stored(103);
+        var stored = TestPhone.Stored(103);
         Assert.Equal(("Quick Look B", ProjectType.Resale, "Open", new DateTime(2027, 2, 3)), (stored.Name, stored.Type, stored.Status, stored.ProjectDate));
 
         phone.Tap("Edit Info");
         phone.Type("Quick Look B", "Not kept");
         Assert.Contains("Name: Quick Look B", phone.Tap("Cancel"));
-        Assert.Equal("Quick Look B", Stored(103).Name);
+        Assert.Equal("Quick Look B", TestPhone.Stored(103).Name);
     }
 
     [Fact]

@@ -1,4 +1,7 @@
+using System.Net.Http.Json;
+using GarraBex;
 using GarraBex.MSALClient;
+using GarraBex.Models;
 using Xunit;
 
 // The app's statics (Application.Current, the MSAL client) are one per process: one test at a time.
@@ -24,6 +27,10 @@ public sealed class TestPhone : IDisposable
     }
 
     public string Do(string command) => Phone.Input(command);
+
+    /// <summary>The project as the records service holds it now, with its lines.</summary>
+    public static Project Stored(int id) =>
+        new HttpClient().GetFromJsonAsync<Project>($"{AppData.ProjectServiceEndpoint}/{id}").GetAwaiter().GetResult()!;
 
     /// <summary>Acts on the element shown with the given text, e.g. Tap("Sign In").</summary>
     public string Tap(string shown) => Do($"tap {Number(shown)}");
