@@ -19,6 +19,7 @@ using static Microsoft.Maui.ApplicationModel.Permissions;
 public class ProjectViewModel : INotifyPropertyChanged
 {
     private readonly HttpClient _http;
+    private readonly string _projectServiceEndpoint;
     private ObservableCollection<Project> _projects;
     private ObservableCollection<Project> _filteredProjects;
     private Project _selectedProject;
@@ -38,7 +39,7 @@ public class ProjectViewModel : INotifyPropertyChanged
     public async Task GetAccountsMain()
     {
         // GetFromJsonAsync throws on a non-success status. Inside LoadDataOnline that ends the
-        // run, and projects are left unlinked.
+        // run, projects are left unlinked, and the caller gets the exception.
         var accounts = await _http.GetFromJsonAsync<List<Account>>(GarraBex.AppData.AccountServiceEndpoint);
         AllAccounts = accounts;
     }
@@ -49,7 +50,7 @@ public class ProjectViewModel : INotifyPropertyChanged
     }
     public async Task<Project> GetProject(int id)
     {
-        var project = await _http.GetFromJsonAsync<Project>($"{GarraBex.AppData.ProjectServiceEndpoint}/{id}");
+        var project = await _http.GetFromJsonAsync<Project>($"{_projectServiceEndpoint}/{id}");
 
         Project = project;
         return project;
@@ -129,6 +130,7 @@ public class ProjectViewModel : INotifyPropertyChanged
         string projectServiceEndpoint)
     {
         _http = http;
+        _projectServiceEndpoint = projectServiceEndpoint;
     }
 
     public async Task InitializeAsync()
@@ -154,118 +156,108 @@ public class ProjectViewModel : INotifyPropertyChanged
         }
         catch (Exception)
         {
+            // Nothing of an earlier project stays, and the caller learns of the failure.
+            Project = null;
+            ProjectStatus = "";
+            throw;
         }
     }
 
     public async Task GetProjectsMain()
     {
-        try
+        var response = await _http.GetAsync(_projectServiceEndpoint);
+        if (response.IsSuccessStatusCode)
         {
-            var response = await _http.GetAsync(GarraBex.AppData.ProjectServiceEndpoint);
-            if (response.IsSuccessStatusCode)
+            var json = await response.Content.ReadAsStringAsync();
+            var options = new System.Text.Json.JsonSerializerOptions
             {
-                var json = await response.Content.ReadAsStringAsync();
-                var options = new System.Text.Json.JsonSerializerOptions
-                {
-                    PropertyNamingPolicy = System.Text.Json.JsonNamingPolicy.CamelCase,
-                    PropertyNameCaseInsensitive = true
-                };
-                // This replaces the whole collection. A JSON null body sets Projects to null.
-                Projects = System.Text.Json.JsonSerializer.Deserialize<ObservableCollection<Project>>(json, options);
-            }
-            else
-            {
-                var errorResponse = await response.Content.ReadAsStringAsync();
-            }
+                PropertyNamingPolicy = System.Text.Json.JsonNamingPolicy.CamelCase,
+                PropertyNameCaseInsensitive = true
+            };
+            // This replaces the whole collection. A JSON null body sets Projects to null.
+            Projects = System.Text.Json.JsonSerializer.Deserialize<ObservableCollection<Project>>(json, options);
         }
-        catch (Exception)
+        else
         {
+            var errorResponse = await response.Content.ReadAsStringAsync();
+            throw new HttpRequestException($"{response.StatusCode}\n{errorResponse}", null, response.StatusCode);
         }
     }
     public async Task LoadDataOnline(ProjectType? filterType = null)
     {
-        try
+        // If the fetch fails, the caller gets the exception and Projects keeps its earlier value,
+        // which may be this empty collection.
+        if (Projects == null)
         {
-            // If the fetch fails, Projects keeps its earlier value, which may be this empty
-            // collection.
-            if (Projects == null)
+            Projects = new ObservableCollection<Project>();
+        }
+
+        await GetProjectsMain();
+
+        if (Projects != null && Projects.Any())
+        {
+            var filtered = Projects.Where(x => x.Status != "Deleted");
+
+            if (filterType != null)
             {
-                Projects = new ObservableCollection<Project>();
+                filtered = filtered.Where(p => p.Type == filterType.Value);
             }
 
-            await GetProjectsMain();
+            ProjectsMain = new ObservableCollection<Project>(
+                filtered
+                    .OrderByDescending(item => StatusOptions.AsEnumerable().Reverse().ToList().IndexOf(item.Status))
+                    .ThenByDescending(x => x.ProjectId)
+                    .Take(1000)
+            );
+            // This cast holds only because ProjectsMain was just assigned an
+            // ObservableCollection.
+            Projects = (ObservableCollection<Project>)ProjectsMain;
 
-            if (Projects != null && Projects.Any())
+            // Accounts and contacts are fetched only when at least one project survived
+            // loading.
+            await GetAccountsMain();
+            await GetContactsMain();
+
+            foreach (var project in Projects)
             {
-                var filtered = Projects.Where(x => x.Status != "Deleted");
-
-                if (filterType != null)
+                // Ids that fail to parse, or are zero or negative, leave the project unlinked.
+                // When no account matches, AccountName keeps the value from the service.
+                if (int.TryParse(project.AccountId.ToString(), out int accountId) && accountId > 0)
                 {
-                    filtered = filtered.Where(p => p.Type == filterType.Value);
-                }
-
-                ProjectsMain = new ObservableCollection<Project>(
-                    filtered
-                        .OrderByDescending(item => StatusOptions.AsEnumerable().Reverse().ToList().IndexOf(item.Status))
-                        .ThenByDescending(x => x.ProjectId)
-                        .Take(1000)
-                );
-                // This cast holds only because ProjectsMain was just assigned an
-                // ObservableCollection.
-                Projects = (ObservableCollection<Project>)ProjectsMain;
-
-                // Accounts and contacts are fetched only when at least one project survived
-                // loading.
-                await GetAccountsMain();
-                await GetContactsMain();
-
-                foreach (var project in Projects)
-                {
-                    // Ids that fail to parse, or are zero or negative, leave the project unlinked.
-                    // When no account matches, AccountName keeps the value from the service.
-                    if (int.TryParse(project.AccountId.ToString(), out int accountId) && accountId > 0)
+                    var account = AllAccounts.FirstOrDefault(x => x.AccountId == accountId);
+                    if (account != null)
                     {
-                        var account = AllAccounts.FirstOrDefault(x => x.AccountId == accountId);
-                        if (account != null)
-                        {
-                            project.Account = account;
-                            project.AccountName = account?.Name;
-                        }
-                    }
-
-                    if (int.TryParse(project.PrimaryContactId.ToString(), out int contactId) && contactId > 0)
-                    {
-                        var contact = AllContacts.FirstOrDefault(x => x.ContactId == contactId);
-                        if (contact != null)
-                        {
-                            project.Contact = contact;
-
-                            project.PrimaryContactName = contact?.FirstName + " " + contact?.LastName;
-                            project.PrimaryContactEmail = contact?.Email;
-                        }
+                        project.Account = account;
+                        project.AccountName = account?.Name;
                     }
                 }
-                // This is a deferred query, so it is re-evaluated over AllAccounts on each
-                // enumeration.
-                Accounts = AllAccounts.Where(x => x.Status != "Deleted");
 
-                if (AllContacts != null)
+                if (int.TryParse(project.PrimaryContactId.ToString(), out int contactId) && contactId > 0)
                 {
-                    // Select is lazy: Name is set on the shared contact objects each time
-                    // AllContacts is enumerated, not here. With both names null, the result is "".
-                    AllContacts = AllContacts.Select(c =>
+                    var contact = AllContacts.FirstOrDefault(x => x.ContactId == contactId);
+                    if (contact != null)
                     {
-                        c.Name = $"{c.FirstName} {c.LastName}".Trim();
-                        return c;
-                    });
+                        project.Contact = contact;
+
+                        project.PrimaryContactName = contact?.FirstName + " " + contact?.LastName;
+                        project.PrimaryContactEmail = contact?.Email;
+                    }
                 }
             }
-        }
-        catch (ArgumentNullException)
-        {
-        }
-        catch (Exception)
-        {
+            // This is a deferred query, so it is re-evaluated over AllAccounts on each
+            // enumeration.
+            Accounts = AllAccounts.Where(x => x.Status != "Deleted");
+
+            if (AllContacts != null)
+            {
+                // Select is lazy: Name is set on the shared contact objects each time
+                // AllContacts is enumerated, not here. With both names null, the result is "".
+                AllContacts = AllContacts.Select(c =>
+                {
+                    c.Name = $"{c.FirstName} {c.LastName}".Trim();
+                    return c;
+                });
+            }
         }
     }
 

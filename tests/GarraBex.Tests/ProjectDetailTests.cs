@@ -24,6 +24,18 @@ public class ProjectDetailTests
     }
 
     [Fact]
+    public void OpenProject_ThatTheServiceDoesNotHold_SaysSo_AndKeepsNothingOfAnEarlierProject()
+    {
+        using var phone = OpenProject(999);
+        Assert.Contains("Unable to load project 999: Response status code does not indicate success: 404", phone.Shown);
+
+        var vm = new ProjectViewModel(new HttpClient(), AppData.ProjectServiceEndpoint);
+        vm.LoadProjectById(102).GetAwaiter().GetResult();
+        Assert.Throws<HttpRequestException>(() => vm.LoadProjectById(999).GetAwaiter().GetResult());
+        Assert.Equal((null, ""), (vm.Project, vm.ProjectStatus));
+    }
+
+    [Fact]
     public void EditInPlace_SavesTheNormalizedStatusAndReloads()
     {
         using var phone = OpenProject(102);

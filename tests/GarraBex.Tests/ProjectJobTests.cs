@@ -85,6 +85,26 @@ public class ProjectJobTests
     }
 
     [Fact]
+    public void Inventory_AndUpdateProject_SayWhenTheServiceRefusesTheProjectList()
+    {
+        using var phone = new TestPhone();
+        phone.Do("go //Home");
+        var records = AppData.ApiUrl;
+        Environment.SetEnvironmentVariable("GARRABEX_API_URL", records + "closed/");
+        try
+        {
+            Assert.Contains("Unable to load projects: NotFound", phone.Do("go //Inventory"));
+            phone.Do("ok");
+            phone.Do("go //Home");
+            Assert.Contains("Unable to load projects.", phone.Tap("Update Project"));
+        }
+        finally
+        {
+            Environment.SetEnvironmentVariable("GARRABEX_API_URL", records);
+        }
+    }
+
+    [Fact]
     public void LoadDataOnline_LeavesOutDeletedProjectsOrdersByStatusThenIdAndLinksAccountsAndContacts()
     {
         using var phone = new TestPhone();

@@ -118,8 +118,9 @@ protected override void OnAppearing()
         catch (Exception ex)
         {
             // Clears the busy indicator so a failed load doesn't leave it spinning; the list keeps
-            // whatever it showed before.
+            // whatever it showed before, and the user is told why.
             IsLoading = false;
+            await DisplayAlert("Error", "Unable to load projects: " + ex.Message, "OK");
         }
     }
 

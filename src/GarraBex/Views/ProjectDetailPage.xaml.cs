@@ -133,7 +133,15 @@ namespace GarraBex.Views
             if (!int.TryParse(ProjectIdQuery, out var projectId))
                 return;
             AppData.Instance._ProjectID = projectId;
-            await _projectViewModel.LoadProjectById(projectId);
+            try
+            {
+                await _projectViewModel.LoadProjectById(projectId);
+            }
+            catch (Exception ex)
+            {
+                // The page then shows nothing of an earlier load.
+                await DisplayAlert("Error", $"Unable to load project {projectId}: {ex.Message}", "OK");
+            }
             var project = _projectViewModel.Project;
             if (project?.Contact != null)
                 project.Contact.Name = project.Contact.FullName;
@@ -424,7 +432,7 @@ namespace GarraBex.Views
             outMs.Position = 0;
 
             // cleanup
-            if (!ReferenceEquals(resizedBitmap, bitmapToDraw) && !ReferenceEquals(bitmapToDraw, decoded))
+            if (!ReferenceEquals(resizedBitmap, bitmapToDraw))
                 resizedBitmap.Dispose();
 
             // Reached only when no resize happened or bitmapToDraw is still the rotated copy;
