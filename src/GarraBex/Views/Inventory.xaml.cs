@@ -120,7 +120,7 @@ protected override void OnAppearing()
             // Clears the busy indicator so a failed load doesn't leave it spinning; the list keeps
             // whatever it showed before, and the user is told why.
             IsLoading = false;
-            await DisplayAlert("Error", "Unable to load projects: " + ex.Message, "OK");
+            await ShowAlert("Error", "Unable to load projects: " + ex.Message);
         }
     }
 
