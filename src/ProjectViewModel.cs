@@ -151,7 +151,7 @@ public class ProjectViewModel : INotifyPropertyChanged
     {
         try
         {
-            Project = await GetProject(Convert.ToInt32(id));
+            Project = await GetProject(id);
             ProjectStatus = Project.Status;
         }
         catch (Exception)

@@ -75,9 +75,9 @@ public partial class ClaimsView : ContentPage
             // seventh-plus-one, indexes 5 and 7), so a token whose claims come in another order or
             // number stores other values.
             if (tokens.Count > 5)
-                AppData.Instance.Username = tokens[5].ToString();
+                AppData.Instance.Username = tokens[5];
             if (tokens.Count > 7)
-                AppData.Instance.EmailAddress = tokens[7].ToString();
+                AppData.Instance.EmailAddress = tokens[7];
         }
         catch (MsalUiRequiredException ex)
         {
