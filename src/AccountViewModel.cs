@@ -65,10 +65,6 @@ public class AccountViewModel : INotifyPropertyChanged
                     });
                 }
             }
-            else
-            {
-                var errorResponse = await response.Content.ReadAsStringAsync();
-            }
         }
         catch (Exception)
         {

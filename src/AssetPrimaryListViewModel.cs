@@ -20,9 +20,7 @@ public class AssetPrimaryListViewModel
         {
             // Throws on a failed request or bad JSON and yields null for a JSON "null" body; the
             // empty catch drops failures and leaves the list as it was.
-            var response = await http.GetFromJsonAsync<List<AssetPrimary>>(uri).ConfigureAwait(false);
-
-            List<AssetPrimary>? assets = response;
+            List<AssetPrimary>? assets = await http.GetFromJsonAsync<List<AssetPrimary>>(uri).ConfigureAwait(false);
 
             // Filter out any "NA" names before updating UI
             if (assets is not null)

@@ -46,7 +46,6 @@ public class ContactViewModel : INotifyPropertyChanged
             var response = await _http.GetAsync(_contactServiceEndpoint);
             if (response.IsSuccessStatusCode)
             {
-                var json = await response.Content.ReadAsStringAsync();
                 var contacts = await response.Content.ReadFromJsonAsync<List<AllContacts>>();
 
                 // A null body leaves the current list as it is.
@@ -66,10 +65,6 @@ public class ContactViewModel : INotifyPropertyChanged
                         }
                     });
                 }
-            }
-            else
-            {
-                var errorResponse = await response.Content.ReadAsStringAsync();
             }
         }
         catch (Exception)

@@ -20,9 +20,7 @@ public class ManufacturerListViewModel
         {
             // A failed request or bad body throws into the empty catch, so the existing list stays
             // unchanged.
-            var response = await http.GetFromJsonAsync<List<Manufacturer>>(uri).ConfigureAwait(false);
-
-            List<Manufacturer>? manufacturers = response;
+            List<Manufacturer>? manufacturers = await http.GetFromJsonAsync<List<Manufacturer>>(uri).ConfigureAwait(false);
 
             // Update UI on main thread
             await MainThread.InvokeOnMainThreadAsync(() =>

@@ -8,11 +8,9 @@ public class MyPopup : Popup
 {
     public MyPopup()
     {
-        var layout = new VerticalStackLayout
+        Content = new VerticalStackLayout
         {
             Children = { new Label { Text = "Hello, World!" } }
         };
-
-        Content = layout;
     }
 }

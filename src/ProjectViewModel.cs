@@ -40,13 +40,11 @@ public class ProjectViewModel : INotifyPropertyChanged
     {
         // GetFromJsonAsync throws on a non-success status. Inside LoadDataOnline that ends the
         // run, projects are left unlinked, and the caller gets the exception.
-        var accounts = await _http.GetFromJsonAsync<List<Account>>(GarraBex.AppData.AccountServiceEndpoint);
-        AllAccounts = accounts;
+        AllAccounts = await _http.GetFromJsonAsync<List<Account>>(GarraBex.AppData.AccountServiceEndpoint);
     }
     public async Task GetContactsMain()
     {
-        var contacts = await _http.GetFromJsonAsync<List<AllContacts>>(GarraBex.AppData.ContactServiceEndpoint);
-        AllContacts = contacts;
+        AllContacts = await _http.GetFromJsonAsync<List<AllContacts>>(GarraBex.AppData.ContactServiceEndpoint);
     }
     public async Task<Project> GetProject(int id)
     {

@@ -140,9 +140,8 @@ namespace GarraBex.Views
                 _projectViewModel.ApplyModeFilter(ModeSwitch.IsToggled);
                 ResetProjectComboFilter();
             }
-            catch (Exception ex)
+            catch (Exception)
             {
-                _ = ex;
                 await DisplayAlert("Error", "Unable to load projects.", "OK");
             }
             finally
