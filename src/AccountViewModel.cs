@@ -32,9 +32,9 @@ public class AccountViewModel : INotifyPropertyChanged
         }
     }
 
-    public AccountViewModel(HttpClient _httpClient, string accountServiceEndpoint)
+    public AccountViewModel(HttpClient http, string accountServiceEndpoint)
     {
-        httpClient = _httpClient ?? throw new ArgumentNullException(nameof(httpClient));
+        httpClient = http ?? throw new ArgumentNullException(nameof(http));
         _accountServiceEndpoint = accountServiceEndpoint ?? throw new ArgumentNullException(nameof(accountServiceEndpoint));
         Accounts = new System.Collections.ObjectModel.ObservableCollection<Account>();
     }

@@ -10,7 +10,7 @@ public partial class Settings : ContentPage
     private void OnPasswordClicked(object sender, EventArgs e)
     {
         // Hands the reset page to the platform's default handler, usually the browser.
-        string microsoftSignout = "https://passwordreset.microsoftonline.com/";
-        Launcher.Default.OpenAsync(new Uri(microsoftSignout));
+        string url = "https://passwordreset.microsoftonline.com/";
+        Launcher.Default.OpenAsync(new Uri(url));
     }
 }
