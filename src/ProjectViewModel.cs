@@ -252,7 +252,7 @@ public class ProjectViewModel : INotifyPropertyChanged
                 // AllContacts is enumerated, not here. With both names null, the result is "".
                 AllContacts = AllContacts.Select(c =>
                 {
-                    c.Name = $"{c.FirstName} {c.LastName}".Trim();
+                    c.Name = c.FullName;
                     return c;
                 });
             }
